@@ -1,0 +1,73 @@
+using bradalio.Communication;
+using MahApps.Metro.Controls;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace bradalio.eeDriveApplication
+{
+    /// <summary>
+    /// Interaktionslogik für HamburgerMenuControl.xaml
+    /// </summary>
+    public partial class HamburgerMenuBaseControl : UserControl
+    {
+        private HamburgerViewmodel viewModel;
+
+        #region Dependency Properties
+        public static readonly DependencyProperty DriveProperty =
+            DependencyProperty.Register("Drive", typeof(IDriveCommunication), typeof(HamburgerMenuBaseControl), new PropertyMetadata(updateProperty));
+
+        public IDriveCommunication Drive
+        {
+            get { return (IDriveCommunication)GetValue(DriveProperty); }
+            set { SetValue(DriveProperty, value); }
+        }
+
+        private static void updateProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var tmp = d as HamburgerMenuBaseControl;
+            if (e.NewValue != null)
+            {
+                tmp.viewModel.Drive = e.NewValue as IDriveCommunication;
+            }
+            else
+            {
+                tmp.viewModel.Drive = null;
+            }
+        }
+
+        private void HamburgerMenuControl_OnItemInvoked(object sender, HamburgerMenuItemInvokedEventArgs e)
+        {
+            HamburgerMenuControl.Content = e.InvokedItem;
+        }
+
+        public static readonly DependencyProperty LicenseViewModelProperty =
+            DependencyProperty.Register("LicenseViewModel", typeof(LicenseViewModel), typeof(HamburgerMenuBaseControl), new PropertyMetadata(updateViewModel));
+
+        public LicenseViewModel LicenseViewModel
+        {
+            get { return (LicenseViewModel)GetValue(LicenseViewModelProperty); }
+            set { SetValue(LicenseViewModelProperty, value); }
+        }
+
+        private static void updateViewModel(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var tmp = d as HamburgerMenuBaseControl;
+            if (e.NewValue != null)
+            {
+                tmp.viewModel.LicenseViewModel = e.NewValue as LicenseViewModel;
+            }
+            else
+            {
+                tmp.viewModel.LicenseViewModel = null;
+            }
+        }
+        #endregion
+
+        public HamburgerMenuBaseControl()
+        {
+            this.InitializeComponent();
+            viewModel = new HamburgerViewmodel();
+            rootGrid.DataContext = viewModel;
+        }
+    }
+}

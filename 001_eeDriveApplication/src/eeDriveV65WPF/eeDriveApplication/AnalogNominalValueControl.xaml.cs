@@ -1,0 +1,39 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace bradalio.eeDriveApplication
+{
+    
+    public partial class AnalogNominalValueControl : UserControl
+    {
+        public static readonly DependencyProperty DriveProperty = DependencyProperty.Register("Drive", typeof(Communication.eeDriveCommunication), typeof(AnalogNominalValueControl), new PropertyMetadata(updateProperty));
+        private AnalogNominalValueViewModel viewModel;
+        public AnalogNominalValueControl()
+        {
+            InitializeComponent();
+            viewModel = new AnalogNominalValueViewModel();
+            grid.DataContext = viewModel;
+
+        }
+
+        public bradalio.Communication.eeDriveCommunication Drive
+        {
+            get { return (bradalio.Communication.eeDriveCommunication)GetValue(DriveProperty); }
+            set { SetValue(DriveProperty, value); }
+        }
+
+        private static void updateProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var dependencyClass = (AnalogNominalValueControl)d;
+            if (e.NewValue != null)
+            {
+                dependencyClass.viewModel.Drive = (bradalio.Communication.eeDriveCommunication)e.NewValue;
+            }
+            else
+            {
+                dependencyClass.viewModel.Drive = null;
+            }
+        }
+        
+    }
+}

@@ -1,0 +1,113 @@
+namespace bradalio.eeDriveApplication
+{
+    class Modul6ViewModel : eeDriveBaseViewModel
+    {
+
+        public Modul6ViewModel ()
+        {
+            necessearyLicense = bradalio.LicenseType.LicenseModule6;
+        }
+
+        #region License
+        public string LicenseMessage
+        {
+            get { return bradalio.Language.Properties.Resources.License6RequiredString; }
+        }
+        #endregion
+
+        #region Properties
+
+        public bool CanOpenActive
+        {
+            get => drive != null ? drive.CanOpenActive : false;
+            set
+            {
+                if (drive != null)
+                {
+                    if (value)
+                    {
+                        drive.CanOpenActive = true;
+                    }
+                    else
+                    {
+                        drive.CanOpenActive = false;
+                        drive.ControllerRelease = bradalio.Communication.ControllerRelease.NoneActive;
+                        if (drive.ControlInput == Communication.ControlInput.EnableContactRH)
+                        {
+                            drive.ControlInput = bradalio.Communication.ControlInput.Off;
+                        }
+                    }
+                    onPropertyChanged("");
+                }
+            }
+        }
+
+        public bool CanNotActive
+        {
+            get => !CanOpenActive;
+        }
+
+        public bradalio.Communication.ControllerRelease ControllerRelease
+        {
+            get => drive != null ? drive.ControllerRelease : bradalio.Communication.ControllerRelease.NoneActive;
+            set { if (drive != null) drive.ControllerRelease = value; }
+        }
+
+        public bool IsCanRotation
+        {
+            get => drive != null && (drive.ControlInput == bradalio.Communication.ControlInput.EnableContactRH && drive.ControlType == bradalio.Communication.ControlType.Rotation);
+            set
+            {
+                if (drive != null)
+                {
+                    if (value)
+                    {
+                        drive.ControlType = bradalio.Communication.ControlType.Rotation;
+                        drive.ControlInput = bradalio.Communication.ControlInput.EnableContactRH;
+                    }
+                    else
+                    {
+                        drive.ControlInput = bradalio.Communication.ControlInput.Off;
+                        drive.OperatingType = bradalio.Communication.OperatingType.OneTime;
+                    }
+                    onPropertyChanged("");
+                }
+            }
+        }
+
+        public bool IsCanTorque
+        {
+            get => drive != null && (drive.ControlInput == bradalio.Communication.ControlInput.EnableContactRH && drive.ControlType == bradalio.Communication.ControlType.Torque);
+            set
+            {
+                if (drive != null)
+                {
+                    if (value)
+                    {
+                        drive.ControlType = bradalio.Communication.ControlType.Torque;
+                        drive.ControlInput = bradalio.Communication.ControlInput.EnableContactRH;
+                    }
+                    else
+                    {
+                        drive.ControlInput = bradalio.Communication.ControlInput.Off;
+                        drive.OperatingType = bradalio.Communication.OperatingType.OneTime;
+                    }
+                    onPropertyChanged("");
+                }
+            }
+        }
+
+        public uint BaseNodeNumber
+        {
+            get => this.drive != null ? this.drive.BaseNodeNumber : 999;
+            set { if (this.drive != null) this.drive.BaseNodeNumber = value; }
+        }
+
+        public bradalio.Communication.CAN_BaudRate Baudrate
+        {
+            get => this.drive != null ? this.drive.BaudRate : Communication.CAN_BaudRate.kBd125;
+            set { if (this.drive != null) this.drive.BaudRate = value; }
+        }
+        #endregion
+    }
+}

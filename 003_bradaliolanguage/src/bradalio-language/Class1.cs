@@ -1,0 +1,9 @@
+namespace bradalio.Language
+{
+    public class LanguageHost
+    {
+        public LanguageHost()
+        {
+        }
+    }
+}
