@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using System;
 using log4net;
