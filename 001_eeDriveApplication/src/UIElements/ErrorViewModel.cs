@@ -155,6 +155,7 @@ namespace bradalio.eeDriveApplication
                     }
                 }
             }
+            onPropertyChanged(nameof(Errors));
         }
 
         /// <summary>

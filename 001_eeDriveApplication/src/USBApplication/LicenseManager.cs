@@ -19,6 +19,7 @@ namespace bradalio.eeDriveApplication
             licenseDictionary = new Dictionary<string, LicenseObject>();
             logger = LogManager.GetLogger(typeof(LicenseManager));
             LicenseAdministrator.publicKeyFile = Path.Combine(Directory.GetCurrentDirectory(), eeDriveApplication.Properties.Settings.Default.LicenseKeyPath);
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), eeDriveApplication.Properties.Settings.Default.LicensePath));
         }
 
         private Dictionary<string, LicenseObject> licenseDictionary;

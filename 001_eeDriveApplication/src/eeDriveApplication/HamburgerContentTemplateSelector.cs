@@ -1,3 +1,4 @@
+using MahApps.Metro.Controls;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -81,6 +82,36 @@ namespace bradalio.eeDriveApplication
         {
             get;
             set;
+        }
+
+        /// <summary>
+        /// Returns the template of the chosen menu item, named by its Tag
+        /// </summary>
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+            switch ((item as HamburgerMenuItem)?.Tag as string)
+            {
+                case "Info":
+                    return InfoTemplate;
+                case "OperatingMode":
+                    return OperatingModeTemplate;
+                case "Ramps":
+                    return RampsTemplate;
+                case "TwoStage":
+                    return TwoStageTemplate;
+                case "Analog":
+                    return AnalogTemplate;
+                case "Miscellaneous":
+                    return MiscellaneousTemplate;
+                case "Modul6":
+                    return Modul6Template;
+                case "License":
+                    return LicenseTemplate;
+                case "Settings":
+                    return SettingsTemplate;
+                default:
+                    return base.SelectTemplate(item, container);
+            }
         }
     }
 }

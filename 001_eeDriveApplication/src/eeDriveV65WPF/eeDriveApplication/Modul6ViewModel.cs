@@ -31,10 +31,10 @@ namespace bradalio.eeDriveApplication
                     else
                     {
                         drive.CanOpenActive = false;
-                        drive.ControllerRelease = bradalio.Communication.ControllerRelease.NoneActive;
-                        if (drive.ControlInput == Communication.ControlInput.EnableContactRH)
+                        drive.ControllerRelease = bradalio.Communication.ControllerRelease.DIN9;
+                        if (drive.ControlInput == Communication.ControlInput.CAN)
                         {
-                            drive.ControlInput = bradalio.Communication.ControlInput.Off;
+                            drive.ControlInput = bradalio.Communication.ControlInput.AI0;
                         }
                     }
                     onPropertyChanged("");
@@ -49,13 +49,13 @@ namespace bradalio.eeDriveApplication
 
         public bradalio.Communication.ControllerRelease ControllerRelease
         {
-            get => drive != null ? drive.ControllerRelease : bradalio.Communication.ControllerRelease.NoneActive;
+            get => drive != null ? drive.ControllerRelease : bradalio.Communication.ControllerRelease.DIN9;
             set { if (drive != null) drive.ControllerRelease = value; }
         }
 
         public bool IsCanRotation
         {
-            get => drive != null && (drive.ControlInput == bradalio.Communication.ControlInput.EnableContactRH && drive.ControlType == bradalio.Communication.ControlType.Rotation);
+            get => drive != null && (drive.ControlInput == bradalio.Communication.ControlInput.CAN && drive.ControlType == bradalio.Communication.ControlType.Rotation);
             set
             {
                 if (drive != null)
@@ -63,12 +63,12 @@ namespace bradalio.eeDriveApplication
                     if (value)
                     {
                         drive.ControlType = bradalio.Communication.ControlType.Rotation;
-                        drive.ControlInput = bradalio.Communication.ControlInput.EnableContactRH;
+                        drive.ControlInput = bradalio.Communication.ControlInput.CAN;
                     }
                     else
                     {
-                        drive.ControlInput = bradalio.Communication.ControlInput.Off;
-                        drive.OperatingType = bradalio.Communication.OperatingType.OneTime;
+                        drive.ControlInput = bradalio.Communication.ControlInput.AI0;
+                        drive.OperatingType = bradalio.Communication.OperatingType.TwoStage;
                     }
                     onPropertyChanged("");
                 }
@@ -77,7 +77,7 @@ namespace bradalio.eeDriveApplication
 
         public bool IsCanTorque
         {
-            get => drive != null && (drive.ControlInput == bradalio.Communication.ControlInput.EnableContactRH && drive.ControlType == bradalio.Communication.ControlType.Torque);
+            get => drive != null && (drive.ControlInput == bradalio.Communication.ControlInput.CAN && drive.ControlType == bradalio.Communication.ControlType.Torque);
             set
             {
                 if (drive != null)
@@ -85,12 +85,12 @@ namespace bradalio.eeDriveApplication
                     if (value)
                     {
                         drive.ControlType = bradalio.Communication.ControlType.Torque;
-                        drive.ControlInput = bradalio.Communication.ControlInput.EnableContactRH;
+                        drive.ControlInput = bradalio.Communication.ControlInput.CAN;
                     }
                     else
                     {
-                        drive.ControlInput = bradalio.Communication.ControlInput.Off;
-                        drive.OperatingType = bradalio.Communication.OperatingType.OneTime;
+                        drive.ControlInput = bradalio.Communication.ControlInput.AI0;
+                        drive.OperatingType = bradalio.Communication.OperatingType.TwoStage;
                     }
                     onPropertyChanged("");
                 }
@@ -105,7 +105,7 @@ namespace bradalio.eeDriveApplication
 
         public bradalio.Communication.CAN_BaudRate Baudrate
         {
-            get => this.drive != null ? this.drive.BaudRate : Communication.CAN_BaudRate.kBd125;
+            get => this.drive != null ? this.drive.BaudRate : Communication.CAN_BaudRate.Baud_125;
             set { if (this.drive != null) this.drive.BaudRate = value; }
         }
         #endregion

@@ -20,7 +20,7 @@ namespace bradalio.eeDriveApplication
 
         public bradalio.Communication.OperatingType OperatingType
         {
-            get => drive != null ? drive.OperatingType : Communication.OperatingType.OneTime;
+            get => drive != null ? drive.OperatingType : Communication.OperatingType.TwoStage;
             set { if (drive != null) { drive.OperatingType = value; onPropertyChanged("OperatingType"); onPropertyChanged("ContinuousTypeVisible"); } }
         }
 
@@ -32,7 +32,7 @@ namespace bradalio.eeDriveApplication
 
         public bradalio.Communication.ControlInput ControlInput
         {
-            get => drive != null ? drive.ControlInput : Communication.ControlInput.Off;
+            get => drive != null ? drive.ControlInput : Communication.ControlInput.AI0;
             set { if (drive != null) { drive.ControlInput = value; onPropertyChanged("ControlInput"); } }
         }
 
