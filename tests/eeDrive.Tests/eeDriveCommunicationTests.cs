@@ -89,6 +89,29 @@ namespace eeDrive.Tests
         }
 
         [Fact]
+        public void LimitSwitchControlAndCanOpenSettersWriteTheirRules()
+        {
+            device[0x94] = 4 | 1;
+            device[0xEE] = 0x542;
+            device[0x144] = 1;
+            open();
+
+            drive.LimitSwitch = LimitSwitch.NormallyClosed;
+            Assert.Equal(1u, device[0x94]);
+
+            drive.CanOpenActive = false;
+            Assert.Equal(0u, device[0x144]);
+            Assert.Equal(0xFu, device[0x95]);
+
+            drive.ControlType = ControlType.Torque;
+            Assert.Equal(4u, device[0x30]);
+            Assert.Equal(0x551u, device[0xD4]);
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => drive.BaseNodeNumber = 128);
+            Assert.Equal(0u, device[0x142]);
+        }
+
+        [Fact]
         public void ErrorsAreDecodedAndReset()
         {
             device[0x70] = 0b1010;
