@@ -112,6 +112,34 @@ namespace eeDrive.Tests
         }
 
         [Fact]
+        public async Task WritesThatChangeOtherValuesKeepWhatTheyWrote()
+        {
+            device[0x95] = 0;
+            device[0x35] = 10000000;
+            device[0x30] = 8;
+            device[0xEE] = 0x542;
+            device[0x103] = 25 * 4096;
+            open();
+
+            drive.ControlType = ControlType.Torque;
+            drive.ControlInput = ControlInput.CAN;
+            Assert.Equal(0x554u, device[0xD4]);
+
+            Assert.True(await drive.ResetValues());
+            Assert.Equal(10000000u, device[0x35]);
+        }
+
+        [Fact]
+        public void BrakeDelaysAboveTheSignedRangeAreStoredAndReadUnsigned()
+        {
+            open().BrakeDelayLockTime = 300;
+            Assert.Equal(0xB2D05E00u, device[0x34]);
+
+            drive.Dispose();
+            Assert.Equal(300f, open().BrakeDelayLockTime);
+        }
+
+        [Fact]
         public void ErrorsAreDecodedAndReset()
         {
             device[0x70] = 0b1010;

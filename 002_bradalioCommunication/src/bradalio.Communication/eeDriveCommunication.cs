@@ -457,7 +457,7 @@ namespace bradalio.Communication
 
                 brakeDelayReleaseTime = value;
 
-                int requestedValue = (int)(value * Math.Pow(10, 7));
+                uint requestedValue = (uint)(value * Math.Pow(10, 7));
                 string commandValue = requestedValue.ToString("X8");
                 writeData("OW:0033:" + commandValue + "\r", "brake delay release time");
             }
@@ -481,7 +481,7 @@ namespace bradalio.Communication
 
                 brakeDelayLockTime = value;
 
-                int requestedValue = (int)(value * Math.Pow(10, 7));
+                uint requestedValue = (uint)(value * Math.Pow(10, 7));
                 string commandValue = requestedValue.ToString("X8");
                 writeData("OW:0034:" + commandValue + "\r", "brake delay lock time");
             }
@@ -574,6 +574,7 @@ namespace bradalio.Communication
                 writeData("OW:00EE:00000510\r", "control type");
                 writeData("OW:00D4:00000551\r", "control type");
             }
+            controlInput = ControlInput.AI0;
         }
 
         private void setDriveOperatingType()
@@ -588,6 +589,9 @@ namespace bradalio.Communication
                 writeData("OW:0030:00000008\r", "operating type");
                 writeData("OW:00EE:00000511\r", "operating type");
                 writeData("OW:0035:00000000\r", "operating type");
+                controlType = ControlType.Rotation;
+                controlInput = ControlInput.AI0;
+                delayTime = 0;
             }
         }
 
@@ -959,7 +963,7 @@ namespace bradalio.Communication
                 return -1f;
             }
 
-            return (float)(Convert.ToInt32(commandValue, 16) / Math.Pow(10, 7));
+            return (float)(Convert.ToUInt32(commandValue, 16) / Math.Pow(10, 7));
         }
 
         private float readTorqueValue()
@@ -1170,6 +1174,7 @@ namespace bradalio.Communication
                         if (controlInput == ControlInput.CAN)
                         {
                             writeData("OW:0095:0000000F\r", "Activate CanOpen");
+                            operatingType = OperatingType.TwoStage;
                         }
                     }
                     canOpenActive = value;

@@ -21,13 +21,13 @@ namespace bradalio.eeDriveApplication
         public bradalio.Communication.OperatingType OperatingType
         {
             get => drive != null ? drive.OperatingType : Communication.OperatingType.TwoStage;
-            set { if (drive != null) { drive.OperatingType = value; onPropertyChanged("OperatingType"); onPropertyChanged("ContinuousTypeVisible"); } }
+            set { if (drive != null) { drive.OperatingType = value; onPropertyChanged(""); } }
         }
 
         public bradalio.Communication.ControlType ControlType
         {
             get => drive != null ? drive.ControlType : Communication.ControlType.Rotation;
-            set { if (drive != null) { drive.ControlType = value; onPropertyChanged("ControlType"); } }
+            set { if (drive != null) { drive.ControlType = value; onPropertyChanged(""); } }
         }
 
         public bradalio.Communication.ControlInput ControlInput
