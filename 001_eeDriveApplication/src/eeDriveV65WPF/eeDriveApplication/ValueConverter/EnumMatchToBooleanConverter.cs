@@ -26,7 +26,7 @@ namespace bradalio.eeDriveApplication
             if (useValue)
                 return Enum.Parse(targetType, targetValue);
 
-            return null;
+            return Binding.DoNothing;
         }
     }
 }
