@@ -34,7 +34,7 @@ namespace bradalio.eeDriveApplication
                     return accelerationRPM / 60;
 
                 case AccelerationUnit.MeterPerSquareSecond:
-                    return accelerationRPM / 60 / rollCircumferenceM;
+                    return accelerationRPM / 60 * rollCircumferenceM;
 
                 default:
                     return accelerationRPM;
@@ -67,7 +67,7 @@ namespace bradalio.eeDriveApplication
                         return doubleValue * 60;
 
                     case AccelerationUnit.MeterPerSquareSecond:
-                        return (doubleValue * 60 * rollCircumferenceM);
+                        return (doubleValue * 60 / rollCircumferenceM);
 
                     default:
                         return doubleValue;

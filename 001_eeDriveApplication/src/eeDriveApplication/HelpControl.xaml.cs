@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -34,6 +35,7 @@ namespace bradalio.eeDriveApplication
                 helpcontrol.viewModel.Text = (string)e.NewValue;
             else
                 helpcontrol.viewModel.Text = string.Empty;
+            helpcontrol.showText(helpcontrol.viewModel.Text);
         }
         #endregion
 
@@ -46,6 +48,39 @@ namespace bradalio.eeDriveApplication
             InitializeComponent();
             viewModel = new HelpViewModel();
             grid.DataContext = viewModel;
+        }
+
+        /// <summary>
+        /// Shows the help text with its markup as formatting: bold, italic, line breaks and a bullet for each list item
+        /// </summary>
+        private void showText(string text)
+        {
+            textBlock.Inlines.Clear();
+            bool bold = false;
+            bool italic = false;
+            foreach (string part in Regex.Split(text, "</?ul>|</li>|(</?[bi]>|<br/>|<li>)"))
+            {
+                if (part == "<b>" || part == "</b>")
+                {
+                    bold = (part == "<b>");
+                }
+                else if (part == "<i>" || part == "</i>")
+                {
+                    italic = (part == "<i>");
+                }
+                else if (part == "<br/>")
+                {
+                    textBlock.Inlines.Add(new LineBreak());
+                }
+                else
+                {
+                    textBlock.Inlines.Add(new Run(part == "<li>" ? "• " : part)
+                    {
+                        FontWeight = bold ? FontWeights.Bold : FontWeights.Normal,
+                        FontStyle = italic ? FontStyles.Italic : FontStyles.Normal
+                    });
+                }
+            }
         }
 
         private void HeaderList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
