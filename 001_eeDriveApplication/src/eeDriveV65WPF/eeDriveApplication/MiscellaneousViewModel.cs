@@ -31,8 +31,10 @@ namespace bradalio.eeDriveApplication
             get { return drive; }
             set
             {
+                if (drive != null) drive.ValuesResetted -= Drive_ValuesResetted;
                 drive = value;
                 onPropertyChanged("");
+                if (drive != null) drive.ValuesResetted += Drive_ValuesResetted;
                 offsetDetectionCommand.RaiseCanExecuteChanged();
             }
         }
@@ -70,6 +72,11 @@ namespace bradalio.eeDriveApplication
         {
             get => drive != null ? drive.BrakeDelayLockTime : -1;
             set { if (drive != null) drive.BrakeDelayLockTime = value; }
+        }
+
+        private void Drive_ValuesResetted(object sender, System.EventArgs e)
+        {
+            onPropertyChanged("");
         }
     }
 }

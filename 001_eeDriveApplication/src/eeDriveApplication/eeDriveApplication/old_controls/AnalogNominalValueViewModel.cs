@@ -10,8 +10,10 @@ namespace bradalio.eeDriveApplication
             get { return drive; }
             set
             {
+                if (drive != null) drive.ValuesResetted -= Drive_ValuesResetted;
                 drive = value;
                 onPropertyChanged("");
+                if (drive != null) drive.ValuesResetted += Drive_ValuesResetted;
             }
         }
 
@@ -56,5 +58,10 @@ namespace bradalio.eeDriveApplication
             }
         }
         #endregion
+
+        private void Drive_ValuesResetted(object sender, System.EventArgs e)
+        {
+            onPropertyChanged("");
+        }
     }
 }

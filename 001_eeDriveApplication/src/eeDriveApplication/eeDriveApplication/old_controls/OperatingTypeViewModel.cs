@@ -11,8 +11,10 @@ namespace bradalio.eeDriveApplication
             get { return drive; }
             set
             {
+                if (drive != null) drive.ValuesResetted -= Drive_ValuesResetted;
                 drive = value;
                 onPropertyChanged("");
+                if (drive != null) drive.ValuesResetted += Drive_ValuesResetted;
             }
         }
 
@@ -64,5 +66,10 @@ namespace bradalio.eeDriveApplication
 
         public Visibility License3DialogVisible => License3Available ? Visibility.Hidden : Visibility.Visible;
         #endregion
+
+        private void Drive_ValuesResetted(object sender, System.EventArgs e)
+        {
+            onPropertyChanged("");
+        }
     }
 }

@@ -10,8 +10,10 @@ namespace bradalio.eeDriveApplication
             get { return drive; }
             set
             {
+                if (drive != null) drive.ValuesResetted -= Drive_ValuesResetted;
                 drive = value;
                 onPropertyChanged("");
+                if (drive != null) drive.ValuesResetted += Drive_ValuesResetted;
             }
         }
 
@@ -69,5 +71,10 @@ namespace bradalio.eeDriveApplication
             }
         }
         #endregion
+
+        private void Drive_ValuesResetted(object sender, System.EventArgs e)
+        {
+            onPropertyChanged("");
+        }
     }
 }
