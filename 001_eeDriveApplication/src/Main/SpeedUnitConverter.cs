@@ -81,7 +81,7 @@ namespace bradalio.eeDriveApplication
             }
             catch(Exception)
             {
-                return -1;
+                return System.Windows.DependencyProperty.UnsetValue;
             }
         }
     }

@@ -100,6 +100,9 @@ namespace bradalio.eeDriveApplication
         private void Drive_StateChanged(object sender, EventArgs e)
         {
             onPropertyChanged(nameof(StateText));
+            ConnectCommand.RaiseCanExecuteChanged();
+            SaveCommand.RaiseCanExecuteChanged();
+            ResetCommand.RaiseCanExecuteChanged();
         }
 
         private async Task connect()

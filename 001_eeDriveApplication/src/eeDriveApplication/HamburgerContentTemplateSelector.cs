@@ -103,6 +103,14 @@ namespace bradalio.eeDriveApplication
                     return AnalogTemplate;
                 case "Miscellaneous":
                     return MiscellaneousTemplate;
+                case "Modul1":
+                    return Modul1Template;
+                case "Modul23":
+                    return Modul23Template;
+                case "Modul4":
+                    return Modul4Template;
+                case "Modul5":
+                    return Modul5Template;
                 case "Modul6":
                     return Modul6Template;
                 case "License":

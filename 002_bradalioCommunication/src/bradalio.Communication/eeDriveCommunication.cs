@@ -782,10 +782,14 @@ namespace bradalio.Communication
                 return errorList;
             }
 
-            errorList = new List<int>();
-            readErrors(errorList, "OR:0070\r", 0);
-            readErrors(errorList, "OR:0071\r", 32);
-            return errorList;
+            List<int> errors = new List<int>();
+            readErrors(errors, "OR:0070\r", 0);
+            readErrors(errors, "OR:0071\r", 32);
+            if (!inError())
+            {
+                errorList = errors;
+            }
+            return errors;
         }
 
         private void readErrors(List<int> errorList, string command, int offset)
