@@ -9,7 +9,7 @@ using System.Collections;
 namespace bradalio.eeDriveApplication
 {
     /// <summary>
-    /// Interaktionslogik für Change_Language_Window.xaml
+    /// Interaktionslogik für ChangeLanguageWindow.xaml
     /// </summary>
     public partial class ChangeLanguageWindow : UserControl
     {

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 namespace bradalio.eeDriveApplication
 {
     /// <summary>
-    /// Interaktionslogik für ChooseComPort.xaml
+    /// Interaktionslogik für ChooseComPortWindow.xaml
     /// </summary>
     public partial class ChooseComPortWindow : UserControl
     {

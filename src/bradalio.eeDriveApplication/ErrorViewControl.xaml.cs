@@ -22,7 +22,7 @@ namespace bradalio.eeDriveApplication
             viewModel = new ErrorViewModel();
             viewModel.RequestClose += ViewModel_RequestClose;
 
-            dockPanel.DataContext = viewModel;
+            grid.DataContext = viewModel;
         }
 
         private void ViewModel_RequestClose(object sender, EventArgs e)

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 namespace bradalio.eeDriveApplication
 {
     /// <summary>
-    /// Interaktionslogik für HamburgerMenuControl.xaml
+    /// Interaktionslogik für HamburgerMenuBaseControl.xaml
     /// </summary>
     public partial class HamburgerMenuBaseControl : UserControl
     {
@@ -24,14 +24,14 @@ namespace bradalio.eeDriveApplication
 
         private static void updateProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var tmp = d as HamburgerMenuBaseControl;
+            var control = d as HamburgerMenuBaseControl;
             if (e.NewValue != null)
             {
-                tmp.viewModel.Drive = e.NewValue as IDriveCommunication;
+                control.viewModel.Drive = e.NewValue as IDriveCommunication;
             }
             else
             {
-                tmp.viewModel.Drive = null;
+                control.viewModel.Drive = null;
             }
         }
 
@@ -51,14 +51,14 @@ namespace bradalio.eeDriveApplication
 
         private static void updateViewModel(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var tmp = d as HamburgerMenuBaseControl;
+            var control = d as HamburgerMenuBaseControl;
             if (e.NewValue != null)
             {
-                tmp.viewModel.LicenseViewModel = e.NewValue as LicenseViewModel;
+                control.viewModel.LicenseViewModel = e.NewValue as LicenseViewModel;
             }
             else
             {
-                tmp.viewModel.LicenseViewModel = null;
+                control.viewModel.LicenseViewModel = null;
             }
         }
         #endregion

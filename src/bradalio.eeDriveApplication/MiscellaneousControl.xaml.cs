@@ -23,14 +23,14 @@ namespace bradalio.eeDriveApplication
 
         private static void updateProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var dependencyClass = (MiscellaneousControl)d;
+            var control = (MiscellaneousControl)d;
             if (e.NewValue != null)
             {
-                dependencyClass.viewModel.Drive = (bradalio.Communication.eeDriveCommunication)e.NewValue;
+                control.viewModel.Drive = (bradalio.Communication.eeDriveCommunication)e.NewValue;
             }
             else
             {
-                dependencyClass.viewModel.Drive = null;
+                control.viewModel.Drive = null;
             }
         }
     }

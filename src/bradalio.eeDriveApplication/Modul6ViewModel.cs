@@ -5,7 +5,7 @@ namespace bradalio.eeDriveApplication
 
         public Modul6ViewModel ()
         {
-            necessearyLicense = bradalio.LicenseType.LicenseModule6;
+            necessaryLicense = bradalio.LicenseType.LicenseModule6;
         }
 
         #region License

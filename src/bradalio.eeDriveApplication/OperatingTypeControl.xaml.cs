@@ -22,14 +22,14 @@ namespace bradalio.eeDriveApplication
 
         private static void updateProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var dependencyClass = (OperatingTypeControl)d;
+            var control = (OperatingTypeControl)d;
             if (e.NewValue != null)
             {
-                dependencyClass.viewModel.Drive = (bradalio.Communication.eeDriveCommunication)e.NewValue;
+                control.viewModel.Drive = (bradalio.Communication.eeDriveCommunication)e.NewValue;
             }
             else
             {
-                dependencyClass.viewModel.Drive = null;
+                control.viewModel.Drive = null;
             }
         }
     }

@@ -13,7 +13,7 @@ namespace bradalio.eeDriveApplication
         /// <summary>
         /// The necessary License
         /// </summary>
-        protected LicenseType necessearyLicense;
+        protected LicenseType necessaryLicense;
 
         /// <summary>
         /// Sets and gets the drive for the view model
@@ -43,7 +43,7 @@ namespace bradalio.eeDriveApplication
                 if (drive == null)
                     return false;
 
-                return LicenseManager.Instance.HasLicenseForSerialnumber(drive.GetSerialnumber().ToString(), necessearyLicense);
+                return LicenseManager.Instance.HasLicenseForSerialnumber(drive.GetSerialnumber().ToString(), necessaryLicense);
             }
         }
 

@@ -3,11 +3,11 @@ using System.Windows.Controls;
 
 namespace bradalio.eeDriveApplication
 {
-    public partial class TowStageControl : UserControl
+    public partial class TwoStageControl : UserControl
     {
-        public static readonly DependencyProperty DriveProperty = DependencyProperty.Register("Drive", typeof(Communication.eeDriveCommunication), typeof(TowStageControl), new PropertyMetadata(updateProperty));
+        public static readonly DependencyProperty DriveProperty = DependencyProperty.Register("Drive", typeof(Communication.eeDriveCommunication), typeof(TwoStageControl), new PropertyMetadata(updateProperty));
         private TwoStageViewModel viewModel;
-        public TowStageControl()
+        public TwoStageControl()
         {
             InitializeComponent();
             viewModel = new TwoStageViewModel();
@@ -22,14 +22,14 @@ namespace bradalio.eeDriveApplication
 
         private static void updateProperty(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var dependencyClass = (TowStageControl)d;
+            var control = (TwoStageControl)d;
             if (e.NewValue != null)
             {
-                dependencyClass.viewModel.Drive = (bradalio.Communication.eeDriveCommunication)e.NewValue;
+                control.viewModel.Drive = (bradalio.Communication.eeDriveCommunication)e.NewValue;
             }
             else
             {
-                dependencyClass.viewModel.Drive = null;
+                control.viewModel.Drive = null;
             }
         }
     }
