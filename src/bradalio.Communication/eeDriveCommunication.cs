@@ -9,7 +9,7 @@ namespace bradalio.Communication
 {
     public class eeDriveCommunication : IDriveCommunication
     {
-        private const uint closedLimitSwitch = (uint)1 << 2;
+        private const uint closedLimitSwitch = 1u << 2;
 
         private SerialCommunication serialCommunication;
 

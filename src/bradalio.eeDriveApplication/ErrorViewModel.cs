@@ -16,7 +16,7 @@ namespace bradalio.eeDriveApplication
     public class ErrorViewModel : BaseViewModel
     {
         /// <summary>
-        /// The dictionary for mating the integer error code to an enum
+        /// The dictionary for mapping the integer error code to its description
         /// </summary>
         private Dictionary<int, ErrorDescription> errorDictionary;
 
@@ -53,7 +53,7 @@ namespace bradalio.eeDriveApplication
         /// <summary>
         /// Constructor
         /// </summary>
-        public ErrorViewModel() : base()
+        public ErrorViewModel()
         {
             logger = LogManager.GetLogger(typeof(ErrorViewModel));
 
@@ -147,7 +147,7 @@ namespace bradalio.eeDriveApplication
                 {
                     if (errorDictionary.ContainsKey(errorCode))
                     {
-                        errors.Add(errorDictionary[errorCode]); ;
+                        errors.Add(errorDictionary[errorCode]);
                     }
                     else
                     {

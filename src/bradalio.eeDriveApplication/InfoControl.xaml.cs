@@ -17,7 +17,7 @@ namespace bradalio.eeDriveApplication
 
         public IDriveCommunication Drive
         {
-            get { return (eeDriveCommunication)GetValue(DriveProperty); }
+            get { return (IDriveCommunication)GetValue(DriveProperty); }
             set { SetValue(DriveProperty, value); }
         }
 

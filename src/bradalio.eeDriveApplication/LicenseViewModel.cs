@@ -51,8 +51,6 @@ namespace bradalio.eeDriveApplication
             logger = LogManager.GetLogger(typeof(LicenseViewModel));
         }
 
-        private OidcClientOptions options;
-
         private OidcClient client;
 
         private string accessToken;
@@ -201,8 +199,6 @@ namespace bradalio.eeDriveApplication
         {
             try
             {
-                LoginRequest lr = new LoginRequest();
-                
                 var loginResult = await client.LoginAsync(null);
 
                 if (loginResult.IsError)
@@ -277,12 +273,12 @@ namespace bradalio.eeDriveApplication
             {
                 if (DateTime.Now > accessTokenExpiration)
                 {
-                    var rt = await this.client.RefreshTokenAsync(refreshToken);
-                    if (!rt.IsError)
+                    var refreshResult = await client.RefreshTokenAsync(refreshToken);
+                    if (!refreshResult.IsError)
                     {
-                        accessToken = rt.AccessToken;
-                        accessTokenExpiration = rt.AccessTokenExpiration;
-                        refreshToken = rt.RefreshToken;
+                        accessToken = refreshResult.AccessToken;
+                        accessTokenExpiration = refreshResult.AccessTokenExpiration;
+                        refreshToken = refreshResult.RefreshToken;
                     }
                 }
 
@@ -292,9 +288,9 @@ namespace bradalio.eeDriveApplication
                 {
                     UseDefaultCredentials = true
                 };
-                HttpClient client = new HttpClient(clientHandler);
-                client.DefaultRequestHeaders.Add("accept", "*/*");
-                client.DefaultRequestHeaders.Add("authorization", "Bearer " + accessToken);
+                HttpClient httpClient = new HttpClient(clientHandler);
+                httpClient.DefaultRequestHeaders.Add("accept", "*/*");
+                httpClient.DefaultRequestHeaders.Add("authorization", "Bearer " + accessToken);
                 
 
                 CustomDialog dialog = new CustomDialog
@@ -313,12 +309,12 @@ namespace bradalio.eeDriveApplication
                 if (dataContext.DialogResult)
                 {   
                    
-                    var postResult = await client.GetAsync(eeDriveApplication.Properties.Settings.Default.LicenseAddress + "?serialnumber=" + dataContext.Serialnumber);
+                    var response = await httpClient.GetAsync(eeDriveApplication.Properties.Settings.Default.LicenseAddress + "?serialnumber=" + dataContext.Serialnumber);
 
                     
-                    if (postResult.IsSuccessStatusCode)
+                    if (response.IsSuccessStatusCode)
                     {
-                        var licBytes = Convert.FromBase64String(await postResult.Content.ReadAsStringAsync());
+                        var licBytes = Convert.FromBase64String(await response.Content.ReadAsStringAsync());
                         var xmlLicense = new XmlDocument();
                         xmlLicense.LoadXml(Encoding.UTF8.GetString(licBytes));
                         if (xmlLicense != null)
@@ -329,7 +325,7 @@ namespace bradalio.eeDriveApplication
                     }
                     else
                     {
-                        _ = DialogCoordinator.Instance.ShowModalMessageExternal(this, Resources.ImportLicenseString, Resources.ImportLicenseFailedString + ": " + postResult.ReasonPhrase);
+                        _ = DialogCoordinator.Instance.ShowModalMessageExternal(this, Resources.ImportLicenseString, Resources.ImportLicenseFailedString + ": " + response.ReasonPhrase);
                     }
                 }
                 

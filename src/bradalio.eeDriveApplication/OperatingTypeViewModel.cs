@@ -1,5 +1,4 @@
 using System.Windows;
-using bradalio.eeDriveApplication;
 
 namespace bradalio.eeDriveApplication
 {
